@@ -36,13 +36,21 @@ public class CombatTests : GameTest
 	[Fact]
 	public void AChangedOperandLeavesEverySiteAsItIs()
 	{
+		Rules("lobbyrules.islandGrid=99");
+		Game.StartMatch();
 		Poke(Soldiers.Sites[1], 1234);
 		try
 		{
-			Rules("lobbyrules.islandGrid=99");
-			Assert.Contains("[combat] path limit: unexpected value 1234 (left as it is)", Output(Game.StartMatch));
-			Assert.Equal((3999, 1234), (Operand(0), Operand(1)));
+			Assert.Contains("[combat] path limit: unexpected value 1234 (left as it is)", Output(Game.EndMatch));
+			Assert.Equal((16328, 1234), (Operand(0), Operand(1)));
 		}
-		finally { Poke(Soldiers.Sites[1], 3999); }
+		finally
+		{
+			// Back to the last written value, a match at the game's size writes the game's limit again.
+			Poke(Soldiers.Sites[1], 16328);
+			Rules("lobbyrules.islandGrid=49");
+			Game.StartMatch();
+			Game.EndMatch();
+		}
 	}
 }

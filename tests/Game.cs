@@ -19,8 +19,10 @@ public abstract class GameTest
 
 	protected GameTest()
 	{
+		// Loaded first, then the game boots, as in the example.
 		_ = Plugin;
-		if (ModCore.ModCore.Lobby.Rules.Fixed) Game.EndMatch();
+		var game = Game;
+		if (ModCore.ModCore.Lobby.Rules.Fixed) game.EndMatch();
 		Rules("lobbyrules.islandGrid=49", "lobbyrules.landSize=100", "lobbyrules.values=");
 	}
 
