@@ -89,7 +89,7 @@ void *LoadLibraryW(const uint16_t *path) {
 		if (rva + raw_size > size || raw + raw_size > (uint32_t)length) { munmap(base, size); free(m->protect); free(file); return 0; }
 		memcpy(base + rva, file + raw, raw_size);
 		uint32_t end = rva + (virtual_size > raw_size ? virtual_size : raw_size);
-		for (size_t p = rva / page; p * page < end; p++) m->protect[p] = windows(*(uint32_t *)(section + 36));
+		for (size_t pg = rva / page; pg * page < end && pg < size / page; pg++) m->protect[pg] = windows(*(uint32_t *)(section + 36));
 	}
 	free(file);
 	for (size_t i = 0; i < size / page; i++) mprotect(base + i * page, page, posix(m->protect[i]));
