@@ -51,7 +51,7 @@ static class CombatPathLimit
 		// The limit grows only on boards larger than the game's. For example, side 128 on a game
 		// side of 64 gives 4000 × 2 × 2 = 16000 steps. A zero game side keeps the game's limit.
 		Write(side > gameSide && gameSide > 0
-			? (int)Math.Ceiling((double)GameLimit * ((double)side / gameSide) * ((double)side / gameSide))
+			? (int)Math.Ceiling(GameLimit * ((double)side / gameSide) * ((double)side / gameSide))
 			: GameLimit);
 	}
 

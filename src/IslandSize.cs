@@ -119,7 +119,7 @@ internal static class IslandSize
             if (_fishTarget <= 0 || __instance == null) return;
             // A zero pointer at any step of this walk means there is nothing to thin, so the
             // method returns without touching memory.
-            var nature = *(IntPtr*)((IntPtr)__instance.Pointer + NatureLayerOffset);
+            var nature = *(IntPtr*)(__instance.Pointer + NatureLayerOffset);
             if (nature == IntPtr.Zero) return;
             var buffer = *(IntPtr*)(nature + 16);
             if (buffer == IntPtr.Zero) return;
@@ -271,9 +271,8 @@ internal static class IslandSize
     {
         // The sea is widened only once per match. RestoreSea empties the list again.
         if (_sea.Count > 0) return;
-        var renderers = UnityEngine.Object.FindObjectsOfType<MeshRenderer>();
         var found = new List<(MeshRenderer, float)>();
-        foreach (var r in renderers)
+        foreach (var r in UnityEngine.Object.FindObjectsOfType<MeshRenderer>())
         {
             if (r == null) continue;
             var b = r.bounds;
