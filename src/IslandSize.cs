@@ -29,7 +29,7 @@ internal static class IslandSize
     private static LobbyRule<int> _grid, _land;
 
     private static int2 _gameSize;
-    private static IslandGeneration.Parameters _game;
+    private static IslandGeneration.Parameters _gameParameters;
     private static int _gameRadius;
     private static IslandGrid _prefab;
     private static int _side;
@@ -183,9 +183,9 @@ internal static class IslandSize
         // The game's values are captured only once. Later grids are already scaled, and reading
         // them again would make scaled values count as the game's.
         if (_gameRadius != 0) return;
-        _game = grid.generationParameters;
+        _gameParameters = grid.generationParameters;
         _gameSize = grid.size;
-        _gameRadius = _game.hardLimit.radius;
+        _gameRadius = _gameParameters.hardLimit.radius;
     }
 
     private static void Apply(IslandGrid grid, string what)
@@ -207,24 +207,24 @@ internal static class IslandSize
         var factor = (float)radius / _gameRadius;
         // With the radius doubled, factor is 2 and area is 4.
         var area = factor * factor; // feature counts grow with the land area
-        var p = _game;
+        var p = _gameParameters;
         p.hardLimit.radius = radius;
         // The vertical scale is the inverse of the land share, so 80% land gives ×1.25.
-        p.altitude.distanceVerticalScale = _game.altitude.distanceVerticalScale * 100f / pct;
-        p.innerCliffs.numberMains = Times(_game.innerCliffs.numberMains, area);
-        p.nature.trees.count = Times(_game.nature.trees.count, area);
-        p.nature.rocks.count = Times(_game.nature.rocks.count, area);
-        p.nature.fish.maximumDistance = factor > 1 ? _game.nature.fish.maximumDistance * factor * 1.15f : _game.nature.fish.maximumDistance;
+        p.altitude.distanceVerticalScale = _gameParameters.altitude.distanceVerticalScale * 100f / pct;
+        p.innerCliffs.numberMains = Times(_gameParameters.innerCliffs.numberMains, area);
+        p.nature.trees.count = Times(_gameParameters.nature.trees.count, area);
+        p.nature.rocks.count = Times(_gameParameters.nature.rocks.count, area);
+        p.nature.fish.maximumDistance = factor > 1 ? _gameParameters.nature.fish.maximumDistance * factor * 1.15f : _gameParameters.nature.fish.maximumDistance;
         // The generator's own fish cap is lifted on bigger islands. ThinFishPrefix then cuts the
         // count down to _fishTarget, which is the game's maximum times area.
-        p.nature.fish.maxCount = factor > 1 ? 1000000 : _game.nature.fish.maxCount;
-        _fishTarget = custom && factor > 1 ? (int)Math.Round(_game.nature.fish.maxCount * area) : 0;
+        p.nature.fish.maxCount = factor > 1 ? 1000000 : _gameParameters.nature.fish.maxCount;
+        _fishTarget = custom && factor > 1 ? (int)Math.Round(_gameParameters.nature.fish.maxCount * area) : 0;
         // This is computed before the assignments below, so the log only fires when the grid
         // actually changes.
-        var inGame = grid.size.x != size.x || grid.size.y != size.y || grid.generationParameters.hardLimit.radius != radius;
+        var changed = grid.size.x != size.x || grid.size.y != size.y || grid.generationParameters.hardLimit.radius != radius;
         grid.generationParameters = p;
         grid.size = size;
-        if (inGame && custom) Plugin.L.LogInfo($"[island] {what}: grid {size.x}x{size.y}, land radius {radius}, hill groups {p.innerCliffs.numberMains.x}-{p.innerCliffs.numberMains.y}, forests ~{p.nature.trees.count.average:0.#}, rock fields ~{p.nature.rocks.count.average:0.#}, fish ~{_fishTarget}");
+        if (changed && custom) Plugin.L.LogInfo($"[island] {what}: grid {size.x}x{size.y}, land radius {radius}, hill groups {p.innerCliffs.numberMains.x}-{p.innerCliffs.numberMains.y}, forests ~{p.nature.trees.count.average:0.#}, rock fields ~{p.nature.rocks.count.average:0.#}, fish ~{_fishTarget}");
     }
 
     private static int2 Times(int2 range, float factor) => new((int)Math.Round(range.x * factor), (int)Math.Round(range.y * factor));
